@@ -284,7 +284,7 @@ namespace WincePda
                             Chinese.ISO14443A.RFID_14443A.freeMode();
                             break;
                         case Module.RFID_15693:
-                            Chinese.ISO15693.RFID_15693.InitModule();
+                            Chinese.ISO15693.RFID_15693.freeMode();
                             break;
                         case Module.RFID_UHF:
                             Chinese.RFID_UHF.RFID_UHF.FreeMode();

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using WincePda.function;
 using Module = WincePda.function.Module;
 
 namespace pcSqlite {
@@ -16,7 +15,7 @@ namespace pcSqlite {
         /// </summary>
         /// <returns>运行路径</returns>
         public static string getCurPath () {
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
         /// <summary>
         /// 写文件

@@ -1,0 +1,230 @@
+/*
+ * Stand-in for coredll.dll, the Windows CE system library, so that CeAssistant runs under Mono
+ * on Linux. It is built by gcc as libcoredll.so beside CeAssistant.exe.
+ *
+ * - CreateEvent / WaitForSingleObject: a named auto-reset event shared across processes, held as
+ *   a lock on the file ce_event_NAME.lock in $CE_EVENT_DIR (else /tmp). The lock goes away with
+ *   the process that took it.
+ * - keybd_event: one line per key event, "down N" or "up N" (N the virtual-key code), appended to
+ *   the file named by $CE_KEYLOG, else written to standard output.
+ * - GetSystemMetrics: the X display's size. BitBlt copies the X screen into the DIB.
+ * - ShowWindow, Get/SetWindowLong, GetCapture, SetForegroundWindow: window state kept in the
+ *   process (there is no CE window manager here).
+ */
+#include <X11/Xlib.h>
+#include <X11/Xutil.h>
+#include <fcntl.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/file.h>
+#include <unistd.h>
+
+#define WAIT_OBJECT_0 0
+#define WAIT_TIMEOUT 258
+#define KEYEVENTF_KEYUP 2
+#define LMEM_ZEROINIT 0x40
+#define MAX_HANDLES 256
+
+/* ---- named events ---- */
+static int event_initial[MAX_HANDLES];
+static int event_held[MAX_HANDLES];
+
+intptr_t CreateEvent(void *attributes, int manualReset, int initialState, const uint16_t *name)
+{
+    char path[512], plain[200];
+    const char *dir = getenv("CE_EVENT_DIR");
+    int i = 0, fd;
+    (void)attributes; (void)manualReset;
+    for (; name && name[i] && i < (int)sizeof(plain) - 1; i++)
+        plain[i] = (name[i] < 128 && name[i] != '/') ? (char)name[i] : '_';
+    plain[i] = 0;
+    snprintf(path, sizeof(path), "%s/ce_event_%s.lock", dir ? dir : "/tmp", plain);
+    fd = open(path, O_RDWR | O_CREAT, 0666);
+    if (fd < 0 || fd >= MAX_HANDLES) return 0;
+    event_initial[fd] = initialState;
+    event_held[fd] = 0;
+    return fd + 1;
+}
+
+int WaitForSingleObject(intptr_t handle, int milliseconds)
+{
+    int fd = (int)handle - 1;
+    (void)milliseconds;
+    if (fd < 0 || fd >= MAX_HANDLES || !event_initial[fd] || event_held[fd]) return WAIT_TIMEOUT;
+    if (flock(fd, LOCK_EX | LOCK_NB) != 0) return WAIT_TIMEOUT;
+    event_held[fd] = 1; /* auto-reset: the signal is taken */
+    return WAIT_OBJECT_0;
+}
+
+/* ---- keyboard ---- */
+void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, uint32_t extra)
+{
+    const char *path = getenv("CE_KEYLOG");
+    FILE *f = path ? fopen(path, "a") : stdout;
+    (void)scan; (void)extra;
+    if (!f) return;
+    fprintf(f, "%s %d\n", (flags & KEYEVENTF_KEYUP) ? "up" : "down", vk);
+    if (path) fclose(f); else fflush(f);
+}
+
+/* ---- windows ---- */
+#define MAX_LONGS 64
+static struct { intptr_t hwnd; int index; uint32_t value; } longs[MAX_LONGS];
+static int long_count;
+static struct { intptr_t hwnd; int cmd; } shows[MAX_LONGS];
+static int show_count;
+
+int SetForegroundWindow(intptr_t hwnd) { return hwnd != 0; }
+
+intptr_t GetCapture(void) { return 0; /* no window holds the capture */ }
+
+int ShowWindow(intptr_t hwnd, int cmd)
+{
+    int i, was_visible = 1;
+    for (i = 0; i < show_count && shows[i].hwnd != hwnd; i++) ;
+    if (i < show_count) was_visible = shows[i].cmd != 0 && shows[i].cmd != 6;
+    else if (show_count < MAX_LONGS) { shows[show_count].hwnd = hwnd; show_count++; }
+    if (i < MAX_LONGS) shows[i].cmd = cmd;
+    return was_visible;
+}
+
+uint32_t GetWindowLong(intptr_t hwnd, int index)
+{
+    int i;
+    for (i = 0; i < long_count; i++)
+        if (longs[i].hwnd == hwnd && longs[i].index == index) return longs[i].value;
+    return 0;
+}
+
+uint32_t SetWindowLong(intptr_t hwnd, int index, uint32_t value)
+{
+    int i;
+    uint32_t old = GetWindowLong(hwnd, index);
+    for (i = 0; i < long_count && !(longs[i].hwnd == hwnd && longs[i].index == index); i++) ;
+    if (i == long_count) { if (long_count == MAX_LONGS) return 0; long_count++; }
+    longs[i].hwnd = hwnd; longs[i].index = index; longs[i].value = value;
+    return old;
+}
+
+static Display *display(void)
+{
+    static Display *d;
+    if (!d) d = XOpenDisplay(NULL);
+    return d;
+}
+
+int GetSystemMetrics(int index)
+{
+    Display *d = display();
+    if (!d) return 0;
+    if (index == 0) return DisplayWidth(d, DefaultScreen(d));
+    if (index == 1) return DisplayHeight(d, DefaultScreen(d));
+    return 0;
+}
+
+/* ---- memory ---- */
+void *LocalAlloc(uint32_t flags, int size)
+{
+    return (flags & LMEM_ZEROINIT) ? calloc(1, size) : malloc(size);
+}
+
+void *LocalFree(void *mem) { free(mem); return NULL; }
+
+/* ---- GDI: device contexts and device-independent bitmaps ---- */
+typedef struct {
+    int32_t biSize, biWidth, biHeight;
+    uint16_t biPlanes, biBitCount;
+    int32_t biCompression, biSizeImage, biXPelsPerMeter, biYPelsPerMeter;
+    uint32_t biClrUsed, biClrImportant;
+} BITMAPINFOHEADER;
+
+typedef struct { int is_dc; int screen; void *selected; } DC;
+typedef struct { int is_dc; int width, height, bits, stride; unsigned char *pixels; } DIB;
+
+void *GetDC(intptr_t hwnd)
+{
+    DC *dc = calloc(1, sizeof(DC));
+    dc->is_dc = 1;
+    dc->screen = hwnd == 0;
+    return dc;
+}
+
+void *CreateCompatibleDC(DC *hdc)
+{
+    DC *dc = calloc(1, sizeof(DC));
+    (void)hdc;
+    dc->is_dc = 1;
+    return dc;
+}
+
+void *CreateDIBSection(DC *hdc, const BITMAPINFOHEADER *header, uint32_t colors, void **bits, void *file, uint32_t offset)
+{
+    DIB *dib;
+    int height, size;
+    (void)hdc; (void)colors; (void)file; (void)offset;
+    if (!header || header->biWidth <= 0 || header->biHeight == 0) return NULL;
+    dib = calloc(1, sizeof(DIB));
+    height = header->biHeight < 0 ? -header->biHeight : header->biHeight;
+    dib->width = header->biWidth;
+    dib->height = header->biHeight;
+    dib->bits = header->biBitCount;
+    dib->stride = ((header->biWidth * header->biBitCount + 31) / 32) * 4;
+    size = dib->stride * height;
+    if (header->biSizeImage > size) size = header->biSizeImage;
+    dib->pixels = calloc(1, size);
+    *bits = dib->pixels;
+    return dib;
+}
+
+void *SelectObject(DC *hdc, void *object)
+{
+    void *old;
+    if (!hdc) return NULL;
+    old = hdc->selected;
+    hdc->selected = object;
+    return old;
+}
+
+int BitBlt(DC *dest, int x, int y, int width, int height, DC *src, int xs, int ys, uint32_t rop)
+{
+    DIB *dib = dest ? dest->selected : NULL;
+    Display *d = display();
+    XImage *image;
+    int row, col, rows;
+    (void)rop;
+    if (!dib || !src || !src->screen || dib->bits != 24) return 0;
+    if (!d) return 1; /* no X display: the bitmap stays blank */
+    rows = dib->height < 0 ? -dib->height : dib->height;
+    if (width > dib->width - x) width = dib->width - x;
+    if (height > rows - y) height = rows - y;
+    image = XGetImage(d, DefaultRootWindow(d), xs, ys, width, height, AllPlanes, ZPixmap);
+    if (!image) return 0;
+    for (row = 0; row < height; row++) {
+        /* a positive height is a bottom-up bitmap */
+        int line = dib->height > 0 ? rows - 1 - (y + row) : y + row;
+        unsigned char *p = dib->pixels + line * dib->stride + x * 3;
+        for (col = 0; col < width; col++, p += 3) {
+            unsigned long pixel = XGetPixel(image, col, row);
+            p[0] = pixel & 0xff;
+            p[1] = (pixel >> 8) & 0xff;
+            p[2] = (pixel >> 16) & 0xff;
+        }
+    }
+    XDestroyImage(image);
+    return 1;
+}
+
+int DeleteObject(void *object)
+{
+    DIB *dib = object;
+    if (!dib || dib->is_dc) return 0;
+    free(dib->pixels);
+    free(dib);
+    return 1;
+}
+
+int DeleteDC(DC *hdc) { free(hdc); return 1; }
+
+int ReleaseDC(DC *hdc) { free(hdc); return 1; }
