@@ -10,6 +10,7 @@
  * - GetSystemMetrics: the X display's size. BitBlt copies the X screen into the DIB.
  * - ShowWindow, Get/SetWindowLong, GetCapture, SetForegroundWindow: window state kept in the
  *   process (there is no CE window manager here).
+ * - MessageBeep: the handheld's speaker; there is none here, so it is silent.
  */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
@@ -68,6 +69,9 @@ void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, uint32_t extra)
     fprintf(f, "%s %d\n", (flags & KEYEVENTF_KEYUP) ? "up" : "down", vk);
     if (path) fclose(f); else fflush(f);
 }
+
+/* ---- sound ---- */
+int MessageBeep(uint32_t type) { (void)type; return 1; }
 
 /* ---- windows ---- */
 #define MAX_LONGS 64

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Xml;
 
 namespace WincePda
@@ -8,6 +9,11 @@ namespace WincePda
     /// </summary>
     public class CommonClass
     {
+        [DllImport("coredll.dll")]
+        private static extern bool MessageBeep(uint uType);
+
+        private const uint MB_OK = 0;
+
         /// <summary>
         /// 软解条码类型的个数，每种类型占参数中的一个字节(1开，0关)
         /// </summary>
@@ -48,13 +54,7 @@ namespace WincePda
         /// </summary>
         public static void PlaySound()
         {
-            try
-            {
-                System.Media.SystemSounds.Beep.Play();
-            }
-            catch (Exception)
-            {
-            }
+            MessageBeep(MB_OK);
         }
 
         /// <summary>
