@@ -8,8 +8,8 @@
  * - keybd_event: one line per key event, "down N" or "up N" (N the virtual-key code), appended to
  *   the file named by $CE_KEYLOG, else written to standard output.
  * - GetSystemMetrics: the X display's size. BitBlt copies the X screen into the DIB.
- * - ShowWindow, Get/SetWindowLong, GetCapture, SetForegroundWindow: window state kept in the
- *   process (there is no CE window manager here).
+ * - ShowWindow hides or shows the window's top-level X window. Get/SetWindowLong, GetCapture,
+ *   SetForegroundWindow: window state kept in the process (there is no CE window manager here).
  * - MessageBeep: the handheld's speaker; there is none here, so it is silent.
  */
 #include <X11/Xlib.h>
@@ -77,20 +77,30 @@ int MessageBeep(uint32_t type) { (void)type; return 1; }
 #define MAX_LONGS 64
 static struct { intptr_t hwnd; int index; uint32_t value; } longs[MAX_LONGS];
 static int long_count;
-static struct { intptr_t hwnd; int cmd; } shows[MAX_LONGS];
-static int show_count;
 
 int SetForegroundWindow(intptr_t hwnd) { return hwnd != 0; }
 
 intptr_t GetCapture(void) { return 0; /* no window holds the capture */ }
 
+static Display *display(void);
+
+/* Hides (SW_HIDE 0, SW_MINIMIZE 6) or shows the window's top-level X window. */
 int ShowWindow(intptr_t hwnd, int cmd)
 {
-    int i, was_visible = 1;
-    for (i = 0; i < show_count && shows[i].hwnd != hwnd; i++) ;
-    if (i < show_count) was_visible = shows[i].cmd != 0 && shows[i].cmd != 6;
-    else if (show_count < MAX_LONGS) { shows[show_count].hwnd = hwnd; show_count++; }
-    if (i < MAX_LONGS) shows[i].cmd = cmd;
+    Display *d = display();
+    Window w = (Window)hwnd, root, parent, *children;
+    unsigned int n;
+    XWindowAttributes attributes;
+    int was_visible;
+    if (!d || !hwnd) return 0;
+    while (XQueryTree(d, w, &root, &parent, &children, &n) && parent != root) {
+        if (children) XFree(children);
+        w = parent;
+    }
+    if (children) XFree(children);
+    was_visible = XGetWindowAttributes(d, w, &attributes) && attributes.map_state == IsViewable;
+    if (cmd == 0 || cmd == 6) XUnmapWindow(d, w); else XMapWindow(d, w);
+    XFlush(d);
     return was_visible;
 }
 

@@ -25,10 +25,10 @@ namespace CeAssistant
             InitializeComponent();
             ChangeControls_Size.SetControl_Point_Size(this);
             ShowModule();
-            //开机启动(带参数)时隐藏窗口
+            //开机启动(带参数)时，窗口显示後即隐藏
             if (v != "")
             {
-                function.HideFrom(this.Handle);
+                this.Shown += delegate { function.HideFrom(this.Handle); };
             }
         }
 
@@ -135,13 +135,16 @@ namespace CeAssistant
         {
             Module m = (Module)cmbModule.SelectedItem;
             bool ok;
+            //先关闭同类已打开的模块，再打开所选模块
             if (IsBarcode(m))
             {
+                if (function.isBarCon) function.free_Barcode_moduleOff(function.list_CE[0], 0);
                 ok = function.init_Barcode_moduleON(m);
                 if (ok) function.UpdateEnableModule(m, 1);
             }
             else
             {
+                if (function.isRfidCon) function.free_RFID_module_Off(function.list_CE[1], 0);
                 if (m == Module.RFID_LF) function.function_rfidmode = (FunctionRFIDMode)cmbLFMode.SelectedItem;
                 ok = function.init_RFID_module_ON(m);
             }

@@ -98,11 +98,18 @@ namespace CeAssistant.Tests
             Find<Button>("btnScan").PerformClick();
             Assert.Equal("0,A,0,B,0,C,0,D", Typed());
 
-            Click("btnOpen", Module.RFID_15693);   // one RFID module at a time: 14443A is still on
+            Click("btnOpen", Module.RFID_15693);   // switches: 14443A goes off, 15693 on
             Assert.Equal("Unknown/RFID_15693", Slots());
-            Click("btnClose", Module.RFID_15693);
-            Assert.Equal("Unknown/Unknown", Slots());
-            Assert.Equal("", OpenModules().Replace("[CE]RFID_14443A", "").Replace("[CE]RFID_15693", "").Trim());
+            Assert.Equal("[CE]RFID_15693", OpenModules());
+            Find<Button>("btnScan").PerformClick();
+            Assert.Equal("E,0,0,4,0,1,0,0,A,A,B,B,C,C,D,D", Typed());
+            function.InputBarcode_Scan(4);
+            Assert.Equal("", Typed());
+            Click("btnOpen", Module.Barcode_1D);   // a barcode engine powers the RFID reader down
+            Assert.Equal("Barcode_1D/RFID_15693", Slots());
+            function.InputBarcode_Scan(5);
+            Assert.Equal("", Typed());
+            Click("btnClose", Module.Barcode_1D);
 
             var expected = new[] {
                 new { Module = Module.RFID_15693, Mode = Mode.ModeOff, Keys = "E,0,0,4,0,1,0,0,A,A,B,B,C,C,D,D" },
