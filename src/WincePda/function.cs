@@ -729,7 +729,7 @@ namespace WincePda
                     }
                     else if (BCharputByte == 39) //'
                     {
-                        Keyboard.SendKey(40, Keyboard.output);
+                        Keyboard.SendKey(222, Keyboard.output);
                     }
                     else if (BCharputByte == 40) //(
                     {

@@ -152,7 +152,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job4_BarcodeScanReleasesShiftAfterEachCapital()
+        public void Job4_CapitalsAndSymbolsTypeTheirKeys()
         {
             Open();
             Field("barcode=Ab1");
@@ -160,6 +160,10 @@ namespace CeAssistant.Tests
             Keys();
             Find<Button>("btnScan").PerformClick();
             Assert.Equal(new[] { "down 16", "down 65", "up 65", "up 16", "down 66", "up 66", "down 49", "up 49" }, Keys());
+
+            Field("barcode=it's (x)-z");   // symbols: the apostrophe key, Shift+9/0, the minus key
+            Find<Button>("btnScan").PerformClick();
+            Assert.Equal("I,T,222,S,32,S+9,X,S+0,189,Z", Typed());
         }
 
         [Fact]
