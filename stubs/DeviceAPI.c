@@ -152,7 +152,7 @@ typedef struct { unsigned char atqa[2], uid[10], sak; int uid_len; } card14443;
 
 static int card_in_field(card14443 *c)
 {
-    char text[MAX_FIELD];
+    char text[MAX_FIELD], id[sizeof(card_uid)];
     const char *uid;
     unsigned char sak[1];
     int i;
@@ -160,9 +160,10 @@ static int card_in_field(card14443 *c)
     uid = next_word(text);
     if ((c->uid_len = hex(uid, c->uid, 10)) <= 0) return 0;
     c->sak = hex(next_word(uid), sak, 1) == 1 ? sak[0] : 0;
-    if (strncmp(card_uid, uid, strcspn(uid, " ")) != 0 || strlen(card_uid) != strcspn(uid, " ")) {
+    snprintf(id, sizeof(id), "%.*s", (int)strcspn(uid, " "), uid);
+    if (strcmp(card_uid, id) != 0) {
         /* another card: fresh memory with the transport keys FFFFFFFFFFFF */
-        snprintf(card_uid, sizeof(card_uid), "%.*s", (int)strcspn(uid, " "), uid);
+        strcpy(card_uid, id);
         memset(m1, 0, sizeof(m1));
         memset(ul, 0, sizeof(ul));
         for (i = 0; i < 256; i++)
