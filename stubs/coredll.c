@@ -11,9 +11,15 @@
  * - ShowWindow hides or shows the window's top-level X window. Get/SetWindowLong, GetCapture,
  *   SetForegroundWindow: window state kept in the process (there is no CE window manager here).
  * - MessageBeep: the handheld's speaker; there is none here, so it is silent.
+ * - RegisterHotKey: the handheld's scan key (VK 0xEE) has no X key, so F12 stands for it. A thread
+ *   with its own X connection grabs F12 on the root window, whatever window has the focus, and
+ *   posts WM_HOTKEY to the registered window for each press and release (MOD_KEYUP on a release),
+ *   as Mono's message queue takes a posted message: a "_SWF_PostMessageAtom" ClientMessage.
  */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
+#include <X11/keysym.h>
+#include <pthread.h>
 #include <fcntl.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -120,6 +126,51 @@ uint32_t SetWindowLong(intptr_t hwnd, int index, uint32_t value)
     if (i == long_count) { if (long_count == MAX_LONGS) return 0; long_count++; }
     longs[i].hwnd = hwnd; longs[i].index = index; longs[i].value = value;
     return old;
+}
+
+/* ---- hot key: F12 stands for the scan key ---- */
+#define WM_HOTKEY 0x0312
+#define MOD_KEYUP 0x1000
+#define VK_SCAN 0xEE
+static intptr_t hotkey_hwnd;
+static int hotkey_id;
+static uint32_t hotkey_modifiers;
+
+static void *hotkey_thread(void *arg)
+{
+    Display *d = arg;
+    Atom post = XInternAtom(d, "_SWF_PostMessageAtom", False);
+    XEvent event, message;
+    XGrabKey(d, XKeysymToKeycode(d, XK_F12), AnyModifier, DefaultRootWindow(d), False, GrabModeAsync, GrabModeAsync);
+    XSelectInput(d, DefaultRootWindow(d), KeyPressMask | KeyReleaseMask);
+    for (;;) {
+        XNextEvent(d, &event);
+        if (event.type != KeyPress && event.type != KeyRelease) continue;
+        memset(&message, 0, sizeof(message));
+        message.xclient.type = ClientMessage;
+        message.xclient.window = (Window)hotkey_hwnd;
+        message.xclient.message_type = post;
+        message.xclient.format = 32;
+        message.xclient.data.l[0] = hotkey_hwnd;
+        message.xclient.data.l[1] = WM_HOTKEY;
+        message.xclient.data.l[2] = hotkey_id;
+        message.xclient.data.l[3] = (VK_SCAN << 16) | (event.type == KeyRelease ? MOD_KEYUP : (hotkey_modifiers & ~MOD_KEYUP));
+        XSendEvent(d, (Window)hotkey_hwnd, False, NoEventMask, &message);
+        XFlush(d);
+    }
+    return NULL;
+}
+
+/* One grab per process: a later registration takes the key over for its window. */
+int RegisterHotKey(intptr_t hwnd, int id, uint32_t modifiers, uint32_t vk)
+{
+    static Display *d;
+    pthread_t thread;
+    if (vk != VK_SCAN || !hwnd) return 0;
+    hotkey_hwnd = hwnd; hotkey_id = id; hotkey_modifiers = modifiers;
+    if (d) return 1;
+    if (!(d = XOpenDisplay(NULL))) return 0;
+    return pthread_create(&thread, NULL, hotkey_thread, d) == 0;
 }
 
 static Display *display(void)

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PDA_Common;
 using WincePda;
@@ -20,11 +21,18 @@ namespace CeAssistant
         private Button btnClose;
         private Button btnScan;
 
+        private const int WM_HOTKEY = 0x0312;
+        private const int MOD_KEYUP = 0x1000;
+        [DllImport("coredll.dll")]
+        private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
+
         public Form1(string v)
         {
             InitializeComponent();
             ChangeControls_Size.SetControl_Point_Size(this);
             ShowModule();
+            //扫描键注册为热键：无论哪个窗口有焦点(或本窗口隐藏)，按下与放开都送到本窗口
+            RegisterHotKey(this.Handle, 1, MOD_KEYUP, (uint)VK.Vk_Scan);
             //开机启动(带参数)时，窗口显示後即隐藏
             if (v != "")
             {
@@ -108,11 +116,8 @@ namespace CeAssistant
             this.Controls.Add(this.btnOpen);
             this.Controls.Add(this.btnClose);
             this.Controls.Add(this.btnScan);
-            this.KeyPreview = true;
             this.Name = "Form1";
             this.Text = "CeAssistant";
-            this.KeyDown += new KeyEventHandler(this.Form1_KeyDown);
-            this.KeyUp += new KeyEventHandler(this.Form1_KeyUp);
             this.ResumeLayout(false);
         }
 
@@ -180,14 +185,16 @@ namespace CeAssistant
                 function.InputBarcode_Scan(3 + Array.IndexOf(new Module[] { Module.RFID_LF, Module.RFID_14443A, Module.RFID_15693, Module.RFID_UHF }, function.list_CE[1]));
         }
 
-        private void Form1_KeyDown(object sender, KeyEventArgs e)
+        protected override void WndProc(ref Message m)
         {
-            if (e.KeyCode == (Keys)VK.Vk_Scan) Scan();
-        }
-
-        private void Form1_KeyUp(object sender, KeyEventArgs e)
-        {
-            if (e.KeyCode == (Keys)VK.Vk_Scan) function.stop_scan(function.list_CE[0]);
+            if (m.Msg == WM_HOTKEY)
+            {
+                if ((m.LParam.ToInt64() & MOD_KEYUP) == 0)
+                    Scan();
+                else
+                    function.stop_scan(function.list_CE[0]);
+            }
+            base.WndProc(ref m);
         }
     }
 }

@@ -45,10 +45,11 @@ namespace CeAssistant.Tests
             Find<Button>(button).PerformClick();
         }
 
-        void Key(string handler, VK key)
+        // the scan key as a registered hot key: WM_HOTKEY, MOD_KEYUP in lParam's low word on release
+        void ScanKey(bool up)
         {
-            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(form, new object[] { new KeyEventArgs((Keys)key) });
+            Message m = Message.Create(form.Handle, 0x0312, (IntPtr)1, (IntPtr)(((int)VK.Vk_Scan << 16) | (up ? 0x1000 : 0)));
+            typeof(Form).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { m });
         }
 
         [Fact]
@@ -142,12 +143,13 @@ namespace CeAssistant.Tests
             Field("barcode=Ab1");
             Click("btnOpen", Module.Barcode_1D);
             Keys();
-            Key("OnKeyDown", VK.Vk_Scan);
+            ScanKey(false);
             Assert.Equal("219,S+A,B,1,221,9,13", Typed());
-            Key("OnKeyUp", VK.Vk_Scan);
+            ScanKey(true);
+            Assert.Equal("", Typed());
 
             Field();
-            Key("OnKeyDown", VK.Vk_Scan);
+            ScanKey(false);
             Assert.Equal("", Typed());
         }
 
