@@ -142,7 +142,6 @@ static void *hotkey_thread(void *arg)
     Atom post = XInternAtom(d, "_SWF_PostMessageAtom", False);
     XEvent event, message;
     XGrabKey(d, XKeysymToKeycode(d, XK_F12), AnyModifier, DefaultRootWindow(d), False, GrabModeAsync, GrabModeAsync);
-    XSelectInput(d, DefaultRootWindow(d), KeyPressMask | KeyReleaseMask);
     for (;;) {
         XNextEvent(d, &event);
         if (event.type != KeyPress && event.type != KeyRelease) continue;
