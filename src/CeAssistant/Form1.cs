@@ -31,8 +31,6 @@ namespace CeAssistant
             InitializeComponent();
             ChangeControls_Size.SetControl_Point_Size(this);
             ShowModule();
-            //扫描键注册为热键：无论哪个窗口有焦点(或本窗口隐藏)，按下与放开都送到本窗口
-            RegisterHotKey(this.Handle, 1, MOD_KEYUP, (uint)VK.Vk_Scan);
             //开机启动(带参数)时，窗口显示後即隐藏
             if (v != "")
             {
@@ -183,6 +181,13 @@ namespace CeAssistant
                 function.InputBarcode_Scan(Array.IndexOf(new Module[] { Module.Barcode_1D, Module.Barcode_2D, Module.Barcode_2D_S }, function.list_CE[0]));
             else if (function.isRfidCon)
                 function.InputBarcode_Scan(3 + Array.IndexOf(new Module[] { Module.RFID_LF, Module.RFID_14443A, Module.RFID_15693, Module.RFID_UHF }, function.list_CE[1]));
+        }
+
+        //扫描键注册为热键：无论哪个窗口有焦点(或本窗口隐藏)，按下与放开都送到本窗口
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            RegisterHotKey(this.Handle, 1, MOD_KEYUP, (uint)VK.Vk_Scan);
         }
 
         protected override void WndProc(ref Message m)

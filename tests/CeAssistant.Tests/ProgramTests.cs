@@ -176,7 +176,10 @@ namespace CeAssistant.Tests
             Assert.Equal(0u, function.GetWindowLong(IntPtr.Zero, -20) & 0x04000000);
             form.Dispose();
             Open("1");
+            Application.DoEvents();
             Assert.Equal(0x04000000u, function.GetWindowLong(IntPtr.Zero, -20) & 0x04000000);
+            // coredll's ShowWindow answers whether the window was visible: hidden, it is not
+            Assert.Equal(0, typeof(function).GetMethod("ShowWindow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { form.Handle, 0 }));
         }
 
         [Fact]
