@@ -124,8 +124,8 @@ int SoftDecoding_BarcodeType_OnOff(const unsigned char *parameter, int size)
     return 1;
 }
 
-/* Writes a frame of two leading bytes (the data length, little-endian) and bufSize bytes of
- * data, zero-padded past the barcode; ReadDataSize[0] is the whole frame's size. */
+/* Writes a frame of two leading bytes (the data length, little-endian) and the barcode, zero-padded
+ * to bufSize bytes; ReadDataSize[0] is the size read: the two leading bytes and the barcode. */
 int SoftDecoding_Scan(unsigned int timeout, unsigned char *data, unsigned int bufSize, unsigned int *readSize)
 {
     int i, on = soft_type_count == 0, n;
@@ -137,7 +137,7 @@ int SoftDecoding_Scan(unsigned int timeout, unsigned char *data, unsigned int bu
     if (n <= 0) return 0;
     data[0] = n & 0xff;
     data[1] = (n >> 8) & 0xff;
-    readSize[0] = bufSize + 2;
+    readSize[0] = n + 2;
     return 1;
 }
 

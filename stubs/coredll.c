@@ -8,8 +8,9 @@
  * - keybd_event: one line per key event, "down N" or "up N" (N the virtual-key code), appended to
  *   the file named by $CE_KEYLOG, else written to standard output.
  * - GetSystemMetrics: the X display's size. BitBlt copies the X screen into the DIB.
- * - ShowWindow hides or shows the window's top-level X window. Get/SetWindowLong, GetCapture,
- *   SetForegroundWindow: window state kept in the process (there is no CE window manager here).
+ * - ShowWindow hides or shows the window's top-level X window, SetForegroundWindow raises it, and
+ *   FindWindow finds a window by its title. Get/SetWindowLong, GetCapture: window state kept in
+ *   the process (there is no CE window manager here).
  * - MessageBeep: the handheld's speaker; there is none here, so it is silent.
  * - RegisterHotKey: the handheld's scan key (VK 0xEE) has no X key, so F12 stands for it. A thread
  *   with its own X connection grabs F12 on the root window, whatever window has the focus, and
@@ -84,30 +85,76 @@ int MessageBeep(uint32_t type) { (void)type; return 1; }
 static struct { intptr_t hwnd; int index; uint32_t value; } longs[MAX_LONGS];
 static int long_count;
 
-int SetForegroundWindow(intptr_t hwnd) { return hwnd != 0; }
-
 intptr_t GetCapture(void) { return 0; /* no window holds the capture */ }
 
 static Display *display(void);
+
+static Window top_level(Display *d, Window w)
+{
+    Window root, parent, *children = NULL;
+    unsigned int n;
+    while (XQueryTree(d, w, &root, &parent, &children, &n) && parent != root) {
+        if (children) XFree(children);
+        children = NULL;
+        w = parent;
+    }
+    if (children) XFree(children);
+    return w;
+}
 
 /* Hides (SW_HIDE 0, SW_MINIMIZE 6) or shows the window's top-level X window. */
 int ShowWindow(intptr_t hwnd, int cmd)
 {
     Display *d = display();
-    Window w = (Window)hwnd, root, parent, *children;
-    unsigned int n;
+    Window w;
     XWindowAttributes attributes;
     int was_visible;
     if (!d || !hwnd) return 0;
-    while (XQueryTree(d, w, &root, &parent, &children, &n) && parent != root) {
-        if (children) XFree(children);
-        w = parent;
-    }
-    if (children) XFree(children);
+    w = top_level(d, (Window)hwnd);
     was_visible = XGetWindowAttributes(d, w, &attributes) && attributes.map_state == IsViewable;
     if (cmd == 0 || cmd == 6) XUnmapWindow(d, w); else XMapWindow(d, w);
     XFlush(d);
     return was_visible;
+}
+
+int SetForegroundWindow(intptr_t hwnd)
+{
+    Display *d = display();
+    if (!d || !hwnd) return 0;
+    XRaiseWindow(d, top_level(d, (Window)hwnd));
+    XFlush(d);
+    return 1;
+}
+
+/* The first window, depth first, whose title (WM_NAME) is name. */
+static Window find_window(Display *d, Window w, const char *name)
+{
+    Window root, parent, *children = NULL, found = 0;
+    unsigned int n, i;
+    char *title;
+    if (XFetchName(d, w, &title)) {
+        if (strcmp(title, name) == 0) found = w;
+        XFree(title);
+        if (found) return found;
+    }
+    if (!XQueryTree(d, w, &root, &parent, &children, &n)) return 0;
+    for (i = 0; i < n && !found; i++) found = find_window(d, children[i], name);
+    if (children) XFree(children);
+    return found;
+}
+
+/* The window class is not kept here: only the title is compared. */
+intptr_t FindWindow(const uint16_t *className, const uint16_t *windowName)
+{
+    Display *d = display();
+    char plain[200];
+    int i = 0;
+    (void)className;
+    if (!d || !windowName) return 0;
+    for (; windowName[i] && i < (int)sizeof(plain) - 1; i++)
+        plain[i] = windowName[i] < 128 ? (char)windowName[i] : '?';
+    plain[i] = 0;
+    return find_window(d, DefaultRootWindow(d), plain);
 }
 
 uint32_t GetWindowLong(intptr_t hwnd, int index)
@@ -291,4 +338,4 @@ int DeleteObject(void *object)
 
 int DeleteDC(DC *hdc) { free(hdc); return 1; }
 
-int ReleaseDC(DC *hdc) { free(hdc); return 1; }
+int ReleaseDC(intptr_t hwnd, DC *hdc) { (void)hwnd; free(hdc); return 1; }

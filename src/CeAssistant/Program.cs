@@ -20,6 +20,8 @@ namespace CeAssistant
         public static extern int WaitForSingleObject(IntPtr Handle, int Wait);
         [System.Runtime.InteropServices.DllImport("coredll.Dll")]
         public static extern void SetForegroundWindow(IntPtr hwnd);
+        [DllImport("coredll.dll")]
+        public static extern IntPtr FindWindow([MarshalAs(UnmanagedType.LPWStr)] string lpClassName, [MarshalAs(UnmanagedType.LPWStr)] string lpWindowName);
 
 		/// <summary>
 		/// 应用程序的主入口点。
@@ -42,8 +44,8 @@ namespace CeAssistant
             if (WaitForSingleObject(h, 0) != 0)									//判断当前窗口是否已经创建（发一次的信号会结束）
 			{
                 MessageBox.Show(WincePda.function.isEnglish() ? "Has been opened" : "重复打开");
-                // Passes the event handle rather than a window handle.
-                SetForegroundWindow(h);
+                // Brings the running copy's window to the front.
+                SetForegroundWindow(FindWindow(null, "CeAssistant"));
 			}
             else
             {

@@ -95,7 +95,7 @@ namespace WincePda
         private static extern IntPtr GetDC(IntPtr hWnd);
 
         [DllImport("coredll.dll", SetLastError = false)]
-        private static extern void ReleaseDC(IntPtr hDC);
+        private static extern void ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
         [DllImport("coredll.dll", SetLastError = false)]
         private static extern void DeleteDC(IntPtr hDC);
@@ -198,16 +198,22 @@ namespace WincePda
         }
 
         /// <summary>
-        /// Any existing file with this name is overwritten. The stream is closed only if Write and
-        /// Flush do not throw.
+        /// Any existing file with this name is overwritten. The stream is closed even if Write or
+        /// Flush throws.
         /// </summary>
         public static void SaveScreenToFile(string fileName)
         {
             byte[] screenByte = GetScreenBitmapArray();
             FileStream screenFileStream = new FileStream(fileName, FileMode.Create);
-            screenFileStream.Write(screenByte, 0, screenByte.Length);
-            screenFileStream.Flush();
-            screenFileStream.Close();
+            try
+            {
+                screenFileStream.Write(screenByte, 0, screenByte.Length);
+                screenFileStream.Flush();
+            }
+            finally
+            {
+                screenFileStream.Close();
+            }
         }
 
         /// <summary>
@@ -252,6 +258,7 @@ namespace WincePda
             // The header is read back after CreateDIBSection, and this copy is the one written to
             // the file.
             BITMAPINFOHEADER testBitmap = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
+            LocalFree(bmpHeaderPtr);
 
             IntPtr hOld = SelectObject(hMemDC, hBitmap);
 
@@ -294,7 +301,7 @@ namespace WincePda
             // SelectObject returns hBitmap here, so this both restores hOld and deletes the DIB.
             DeleteObject(SelectObject(hMemDC, hOld));
             DeleteDC(hMemDC);
-            ReleaseDC(hdc);
+            ReleaseDC(hWnd, hdc);
             return allBitmapArray;
         }
 
@@ -330,6 +337,7 @@ namespace WincePda
 
             IntPtr hBitmap = CreateDIBSection(hdc, bmpHeaderPtr, 0, ref pBit, IntPtr.Zero, 0);
             BITMAPINFOHEADER testBitmap = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
+            LocalFree(bmpHeaderPtr);
 
             IntPtr hOld = SelectObject(hMemDC, hBitmap);
 
@@ -363,7 +371,7 @@ namespace WincePda
 
             DeleteObject(SelectObject(hMemDC, hOld));
             DeleteDC(hMemDC);
-            ReleaseDC(hdc);
+            ReleaseDC(IntPtr.Zero, hdc);
             return allBitmapArray;
         }
 

@@ -47,7 +47,8 @@ namespace WincePda
                 fileName = fileNameEN_old;
             }
 
-            // Returns null when none of the files exist. AddXmlNode then fails on rootNode.
+            // Returns null when none of the files exist. AddXmlNode then creates the file in the
+            // application folder.
             if (fileName == string.Empty)
                 return null;
             // A null resolver stops the load from fetching external DTDs or entities.
@@ -113,6 +114,12 @@ namespace WincePda
             // Reloads the file before appending, so items that were added but not saved are
             // dropped.
             XmlNode rootNode = GetRootNode();
+            if (rootNode == null)
+            {
+                fileName = fileNameEN;
+                CreateXmlConfigFile(string.Empty);
+                rootNode = GetRootNode();
+            }
 
             //创建子节点
             XmlElement chileElement = xmlDoc.CreateElement("Item");

@@ -49,7 +49,7 @@ namespace WincePda
         {
             // The window is minimised first (nCmdShow 6), and then its extended style is changed.
             ShowWindow(intptr, SW_MINIMIZED);
-            NotShowInTaskbar();
+            NotShowInTaskbar(intptr);
         }
         #endregion
 
@@ -69,9 +69,8 @@ namespace WincePda
         private const int EXSTYLE = -20;
         private const uint WS_EX_NOANIMATION = 0x04000000;
 
-        public static void NotShowInTaskbar()
+        public static void NotShowInTaskbar(IntPtr hwnd)
         {
-            IntPtr hwnd = GetCapture();
             // This reads the extended style (index -20), ORs in one bit, and writes the style
             // back. The other style bits are kept.
             UInt32 extendedStyle = GetWindowLong(hwnd, EXSTYLE);
@@ -230,7 +229,7 @@ namespace WincePda
             {
                 if (Module.RFID_14443A == module || Module.RFID_15693 == module || Module.RFID_UHF == module || Module.RFID_LF == module)
                 {
-                    if (!function.isRfidCon)
+                    if (!function.isRfidCon || function.list_CE[1] != module)
                     {
                         // Before RFID starts, the barcode module is released with type 1, which
                         // keeps its slot and record. The current RFID module is released with type
@@ -253,9 +252,8 @@ namespace WincePda
                                 break;
                         }
                     }
-                    // The slot and the flag are updated even when RFID was already connected. In
-                    // that case the switch above is skipped and the new module is only recorded,
-                    // not initialised.
+                    // When the same RFID module is already connected, the switch above is skipped
+                    // and only the slot and the flag are set again.
                     UpdateEnableModule(module, 2);
                     function.isRfidCon = true;
                 }
@@ -697,7 +695,9 @@ namespace WincePda
                     }
                     else if (BCharputByte == 34) //"
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(222, Keyboard.output);//'"'
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 35) //#
                     {
@@ -754,7 +754,9 @@ namespace WincePda
                     }
                     else if (BCharputByte == 43) //+
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(187, Keyboard.output);
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 44) //,
                     {
@@ -777,7 +779,9 @@ namespace WincePda
                 {
                     if (BCharputByte == 58)//:
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(186, Keyboard.output);//;
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 59)//;
                     {
@@ -785,7 +789,9 @@ namespace WincePda
                     }
                     else if (BCharputByte == 60)//<
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(188, Keyboard.output);//<
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 61)//=
                     {
@@ -793,15 +799,21 @@ namespace WincePda
                     }
                     else if (BCharputByte == 62)//>
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(190, Keyboard.output);//>
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 63)//?
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(191, Keyboard.output);///
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 64)//@
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(50, Keyboard.output);//2
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                 }
                 else if ((BCharputByte >= 91) && (BCharputByte <= 96))//[\]^_`
@@ -820,34 +832,46 @@ namespace WincePda
                     }
                     else if (BCharputByte == 94)//^
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(54, Keyboard.output);//6
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 96)//`
                     {
-                        Keyboard.SendKey(220, Keyboard.output);
+                        Keyboard.SendKey(192, Keyboard.output);//`
                     }
                     else if (BCharputByte == 95)//-
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(189, Keyboard.output);//-
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                 }
                 else if ((BCharputByte >= 123) && (BCharputByte <= 126))//{|}~
                 {
                     if (BCharputByte == 123)//{
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(219, Keyboard.output);//[
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 124)//|
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(220, Keyboard.output);
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 125)//}
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(221, Keyboard.output);//]
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                     else if (BCharputByte == 126)//~
                     {
+                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
                         Keyboard.SendKey(192, Keyboard.output);//~
+                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
                     }
                 }
             }

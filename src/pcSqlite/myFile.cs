@@ -47,9 +47,8 @@ namespace pcSqlite {
         /// 记录已打开过的模块
         /// </summary>
         public static void WriteOpenModule (Module m) {
-            // No newline is appended, so repeated records join into one line; the read and delete
-            // methods look only at the first line.
-            string _log = "[CE]" + m.ToString();
+            // One record per line; the read and delete methods look at every line.
+            string _log = "[CE]" + m.ToString() + "\r\n";
             WriterFile(myFile.module_path, _log, true);
         }
         /// <summary>
@@ -58,9 +57,9 @@ namespace pcSqlite {
         public static bool ReadOpenModule (Module m) {
             if (File.Exists(myFile.module_path)) {
                 StreamReader reader = new StreamReader(myFile.module_path);
-                if (!reader.EndOfStream) {
+                while (!reader.EndOfStream) {
                     string _log = reader.ReadLine();
-                    // True only if that first line contains both "AppCenter" and the module name.
+                    // True only if a line contains both "AppCenter" and the module name.
                     if (_log.Contains("AppCenter") && _log.Contains(m.ToString())) {
                         reader.Close();
                         return true;
@@ -77,19 +76,18 @@ namespace pcSqlite {
             if (File.Exists(module_path)) {
                 System.Text.StringBuilder txt = new System.Text.StringBuilder();
                 StreamReader reader = new StreamReader(myFile.module_path);
-                // Only the first line is read, and the file is then overwritten with the kept part
-                // of it, so any later lines are lost.
-                if (!reader.EndOfStream) {
+                // Every line is read, and the file is then overwritten with the kept lines.
+                while (!reader.EndOfStream) {
                     string _log = reader.ReadLine();
                     if (m == Module.ALL) {//删除所有模块运行记录
                         // With ALL, the line survives only if it contains no "CE" at all.
                         if (!_log.Contains("CE"))//【表示非本软件写入的记录】
-                            txt.Append(_log);
+                            txt.Append(_log + "\r\n");
                     } else {//删除某个模块运行记录
                         // A line mentioning both "CE" and the module name is dropped whole; any
                         // other line is kept.
                         if (!(_log.Contains("CE") && _log.Contains(m.ToString())))
-                            txt.Append(_log);
+                            txt.Append(_log + "\r\n");
                     }
 
                 }

@@ -298,7 +298,7 @@ namespace CeAssistant.Tests
             byte[] data;
             int length = 0;
             Assert.True(Barcode_Soft.ScanBarcode_2D_soft(out data, ref length));
-            Assert.Equal("Ab1", Encoding.ASCII.GetString(data, 0, length).TrimEnd('\0'));
+            Assert.Equal("Ab1", Encoding.ASCII.GetString(data, 0, length));   // a read with no zero byte in it
 
             function.isAllEnable = false;   // every symbology off: nothing decodes
             CommonClass.SetBarcodeType();
@@ -338,23 +338,24 @@ namespace CeAssistant.Tests
         {
             string path = Path.Combine(ExeDir, "OpenModule.txt");
             myFile.WriteOpenModule(Module.Barcode_1D);
-            Assert.Equal("[CE]Barcode_1D", OpenModules());
+            myFile.WriteOpenModule(Module.RFID_LF);
+            Assert.Equal("[CE]Barcode_1D\r\n[CE]RFID_LF\r\n", OpenModules());   // one record a line
             Assert.False(myFile.ReadOpenModule(Module.Barcode_1D));   // only AppCenter's records count
-            File.WriteAllText(path, "AppCenter[CE]RFID_UHF\r\nsecond line");
+            myFile.DeleteOpenModule(Module.Barcode_1D);
+            Assert.Equal("[CE]RFID_LF\r\n", OpenModules());
+            File.WriteAllText(path, "second line\r\nAppCenter[CE]RFID_UHF");
             Assert.True(myFile.ReadOpenModule(Module.RFID_UHF));
             Assert.False(myFile.ReadOpenModule(Module.RFID_LF));
 
             myFile.DeleteOpenModule(Module.RFID_LF);
-            Assert.Equal("AppCenter[CE]RFID_UHF", OpenModules());
+            Assert.Equal("second line\r\nAppCenter[CE]RFID_UHF\r\n", OpenModules());
             myFile.DeleteOpenModule(Module.RFID_UHF);
-            Assert.Equal("", OpenModules());
+            Assert.Equal("second line\r\n", OpenModules());
 
-            File.WriteAllText(path, "AppCenter:Barcode_2D");
-            myFile.DeleteOpenModule(Module.ALL);
-            Assert.Equal("AppCenter:Barcode_2D", OpenModules());
+            File.WriteAllText(path, "AppCenter:Barcode_2D\r\n");
             myFile.WriteOpenModule(Module.RFID_LF);
             myFile.DeleteOpenModule(Module.ALL);
-            Assert.Equal("", OpenModules());
+            Assert.Equal("AppCenter:Barcode_2D\r\n", OpenModules());
 
             string log = Path.Combine(ExeDir, "ce_log.txt");
             File.Delete(log);
@@ -379,6 +380,14 @@ namespace CeAssistant.Tests
             function.UpdateEnableModule(Module.Unknown, 2);
             Assert.False(function.SelectModuleIsEnable(1));
             Assert.False(function.SelectModuleIsEnable(2));
+
+            Field("14443A=0400 0A0B0C0D 08", "15693=E0040100AABBCCDD");
+            function.init_RFID_module_ON(Module.RFID_14443A);
+            function.init_RFID_module_ON(Module.RFID_15693);   // a second RFID module takes the first one's place
+            byte[] data;
+            int length = 0;
+            Assert.False(RFID_14443A.Scan14443A_GetTagID(out data, ref length));
+            Assert.True(RFID_15693.Scan15693_ScanSingleTag(out data, ref length));
         }
 
         [Fact]
@@ -411,6 +420,12 @@ namespace CeAssistant.Tests
                 Assert.Equal(@"\Program Files\scan.exe", items[0]["path"].InnerText);
                 Assert.Equal("4", items[1]["imageIndex"].InnerText);
                 Assert.Equal("", CommonClass.GetXMLData("Before"));
+
+                File.Delete(clsXMl.fileNameEN_old);
+                clsXMl.fileName = string.Empty;   // as at a start with no config file anywhere
+                clsXMl.AddXmlNode("Scan", "scan.exe", 3);
+                doc.Load(exeConfig);
+                Assert.Equal("scan.exe", doc.DocumentElement["Item"]["path"].InnerText);
             }
             finally
             {
@@ -472,7 +487,7 @@ namespace CeAssistant.Tests
             Assert.Equal(Screen.PrimaryScreen.Bounds.Height, function.getScreenHeight());
 
             function.SetWindowLong(IntPtr.Zero, -20, 0x8);
-            function.NotShowInTaskbar();
+            function.NotShowInTaskbar(IntPtr.Zero);
             Assert.Equal(0x04000008u, function.GetWindowLong(IntPtr.Zero, -20));
 
             string zone = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\3";

@@ -101,7 +101,7 @@ namespace CeAssistant.Tests
 
             Click("btnOpen", Module.RFID_15693);   // switches: 14443A goes off, 15693 on
             Assert.Equal("Unknown/RFID_15693", Slots());
-            Assert.Equal("[CE]RFID_15693", OpenModules());
+            Assert.Equal("[CE]RFID_15693\r\n", OpenModules());
             Find<Button>("btnScan").PerformClick();
             Assert.Equal("E,0,0,4,0,1,0,0,A,A,B,B,C,C,D,D", Typed());
             function.InputBarcode_Scan(4);
@@ -111,6 +111,7 @@ namespace CeAssistant.Tests
             function.InputBarcode_Scan(5);
             Assert.Equal("", Typed());
             Click("btnClose", Module.Barcode_1D);
+            Assert.Equal("[CE]RFID_15693\r\n", OpenModules());   // closing the engine keeps the reader's record
 
             var expected = new[] {
                 new { Module = Module.RFID_15693, Mode = Mode.ModeOff, Keys = "E,0,0,4,0,1,0,0,A,A,B,B,C,C,D,D" },
@@ -166,18 +167,21 @@ namespace CeAssistant.Tests
             Field("barcode=it's (x)-z");   // symbols: the apostrophe key, Shift+9/0, the minus key
             Find<Button>("btnScan").PerformClick();
             Assert.Equal("I,T,222,S,32,S+9,X,S+0,189,Z", Typed());
+
+            Field("barcode=a@b:c_\"`");   // shifted symbols hold Shift; the grave accent has its own key
+            Find<Button>("btnScan").PerformClick();
+            Assert.Equal("A,S+2,B,S+186,C,S+189,S+222,192", Typed());
         }
 
         [Fact]
         public void Job5_StartedWithArgumentsTheWindowHidesItself()
         {
-            function.SetWindowLong(IntPtr.Zero, -20, 0);
             Open("");
-            Assert.Equal(0u, function.GetWindowLong(IntPtr.Zero, -20) & 0x04000000);
+            Assert.Equal(0u, function.GetWindowLong(form.Handle, -20) & 0x04000000);
             form.Dispose();
             Open("1");
             Application.DoEvents();
-            Assert.Equal(0x04000000u, function.GetWindowLong(IntPtr.Zero, -20) & 0x04000000);
+            Assert.Equal(0x04000000u, function.GetWindowLong(form.Handle, -20) & 0x04000000);   // on the window itself
             // coredll's ShowWindow answers whether the window was visible: hidden, it is not
             Assert.Equal(0, typeof(function).GetMethod("ShowWindow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { form.Handle, 0 }));
         }

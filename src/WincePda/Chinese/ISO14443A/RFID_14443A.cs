@@ -404,9 +404,9 @@ namespace WincePda.Chinese.ISO14443A
         /// <returns>成功返回true,否则false</returns>
         public static bool M1_WriteData(int sector, int block, byte[] dataW)
         {
-            // Only the sector is range-checked (0-40). The block is added unchanged to the
+            // Only the sector is range-checked (0-39). The block is added unchanged to the
             // sector's first block, so block 4 of sector 1 addresses absolute block 8.
-            if (sector < 0 || sector > 40)
+            if (sector < 0 || sector > 39)
             {
                 return false;
             }
@@ -444,7 +444,7 @@ namespace WincePda.Chinese.ISO14443A
         /// <returns>成功返回true,否则false</returns>
         public static bool M1_ReadData(int sector, int block, ref byte[] dataInBlock)
         {
-            if (sector < 0 || sector > 40)
+            if (sector < 0 || sector > 39)
             {
                 return false;
             }

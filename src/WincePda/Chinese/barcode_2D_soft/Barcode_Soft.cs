@@ -194,15 +194,15 @@ namespace WincePda.Chinese.barcode_2D_soft
                 {
                     nlength = 2048;
                 }
-                // Succeeds only if a zero byte is found at some index from 2 to nlength-1.
-                // Otherwise it returns false and no sound plays.
-                for (int i = 2; i < nlength; i++)
+                // Succeeds only if a zero byte follows the data inside the buffer, so a barcode
+                // that fills the whole buffer returns false and no sound plays.
+                for (int i = 2; i < barcodeData.Length; i++)
                 {
                     if (barcodeData[i] == 0)
                     {
                         break;
                     }
-                    if (i == nlength - 1)
+                    if (i == barcodeData.Length - 1)
                     {
                         return false;
                     }
