@@ -63,9 +63,6 @@ namespace WincePda
         [DllImport("coredll.dll", SetLastError = true)]
         public static extern UInt32 GetWindowLong(IntPtr hWnd, int nItem);
 
-        [DllImport("coredll.dll")]
-        private static extern IntPtr GetCapture();
-
         private const int EXSTYLE = -20;
         private const uint WS_EX_NOANIMATION = 0x04000000;
 
