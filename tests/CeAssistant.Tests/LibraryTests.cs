@@ -17,7 +17,7 @@ using Module = WincePda.function.Module;
 
 namespace CeAssistant.Tests
 {
-    /// <summary>Jobs 7-17: the library's public calls on the stand-ins.</summary>
+    /// <summary>The library's public calls on the stand-ins.</summary>
     public class LibraryTests : Device
     {
         public override void Dispose()
@@ -45,7 +45,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job7_TagsAsText()
+        public void TagsAsText()
         {
             Field("lfid=00A1B2C3D4", "hitag=11223344", "fdx=900 123456789012", "em4450=DEADBEEF", "hdx=156 77",
                 "14443A=0400 0A0B0C0D 08", "15693=E0040100AABBCCDD", "uhf=3008CD34");
@@ -72,7 +72,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job8_ClipboardPasteWithConfiguredTextAndKeys()
+        public void ClipboardPasteWithConfiguredTextAndKeys()
         {
             Config("(", ")", true, true);
             Assert.True(function.clipboard_Write("a\nb"));
@@ -90,7 +90,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job9_MifareBlocksWriteVerifyAndRead()
+        public void MifareBlocksWriteVerifyAndRead()
         {
             Field("14443A=0400 5A5B5C5D 08");
             RFID_14443A.InitModule();
@@ -119,7 +119,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job9_MifareLargeSectorsStartAtBlock128()
+        public void MifareLargeSectorsStartAtBlock128()
         {
             Field("14443A=0200 01020304 18");
             RFID_14443A.InitModule();
@@ -134,7 +134,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job9_BlockAndPageTextIsLeftPaddedOrCut()
+        public void BlockAndPageTextIsLeftPaddedOrCut()
         {
             byte[] data;
             Assert.True(RFID_14443A.M1_GetBlockData("ABC", out data));
@@ -149,7 +149,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job9_CardTypesAndUltralightPages()
+        public void CardTypesAndUltralightPages()
         {
             RFID_14443A.InitModule();
             var types = new[] {
@@ -195,7 +195,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job10_LowFrequencyCardsAndAnimalTags()
+        public void LowFrequencyCardsAndAnimalTags()
         {
             Field("lfid=00A1B2C3D4", "hitag=11223344", "em4450=DEADBEEF", "fdx=900 123456789012", "hdx=-1 77", "lfversion=V2012.05");
             RFID_LF.InitModule();
@@ -233,7 +233,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job10_HardwareVersionIsThe2012Module()
+        public void HardwareVersionIsThe2012Module()
         {
             Field("lfversion=V2012.05");
             Assert.True(new RFID_LF().Hardware_version());
@@ -244,7 +244,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job11_UhfInventoryAndEpcWrite()
+        public void UhfInventoryAndEpcWrite()
         {
             Field("uhf=3008AB12");
             Assert.Equal("", RFID_UHF.ScanUHF());   // not powered
@@ -271,7 +271,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job11_HexConversions()
+        public void HexConversions()
         {
             Assert.Equal(new byte[] { 0x0A, 0x1B }, RFID_UHF.HexStringToByteArray("0A 1b"));
             Assert.Equal("0A 1B ", RFID_UHF.ByteArrayToHexString(new byte[] { 0x0A, 0x1B }));
@@ -280,7 +280,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job12_SoftDecodedBarcodesInTheirEncodings()
+        public void SoftDecodedBarcodesInTheirEncodings()
         {
             Barcode_Soft.mode_init();
             CommonClass.SetBarcodeType();
@@ -310,7 +310,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job12_EngineBarcodes()
+        public void EngineBarcodes()
         {
             Field("barcode=Ab1");
             Assert.Equal("", CLR_Barcode.Scan_1D());
@@ -334,7 +334,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job13_ModuleRecordsAndLog()
+        public void ModuleRecordsAndLog()
         {
             string path = Path.Combine(ExeDir, "OpenModule.txt");
             myFile.WriteOpenModule(Module.Barcode_1D);
@@ -367,7 +367,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job14_ModuleSlots()
+        public void ModuleSlots()
         {
             function.UpdateEnableModule(Module.Barcode_2D_S, 1);
             function.UpdateEnableModule(Module.RFID_14443B, 2);
@@ -391,7 +391,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job15_MenuConfigLookupCreateAndAdd()
+        public void MenuConfigLookupCreateAndAdd()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ce_menu_" + Guid.NewGuid().ToString("N"));
             string exeConfig = clsXMl.fileNameEN, appCenter = clsXMl.fileNameEN_old_en, test = clsXMl.fileNameEN_old;
@@ -438,7 +438,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job16_ScreenshotIsABitmapOfTheScreen()
+        public void ScreenshotIsABitmapOfTheScreen()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ce_shots_" + Guid.NewGuid().ToString("N"));
             BitmapHelper.imagePath = dir;
@@ -464,7 +464,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job17_DeviceFacts()
+        public void DeviceFacts()
         {
             var types = new[] { "C3", "C2", "C55", "C5", "X9" };
             var expected = new[] { function.PDADeviceType.C3000, function.PDADeviceType.C2000, function.PDADeviceType.C5050,

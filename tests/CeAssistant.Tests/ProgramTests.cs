@@ -10,7 +10,7 @@ using Mode = WincePda.function.FunctionRFIDMode;
 
 namespace CeAssistant.Tests
 {
-    /// <summary>Jobs 1-6: the program, through Program, Form1 and function as they are joined.</summary>
+    /// <summary>The program, through Program, Form1 and function as they are joined.</summary>
     public class ProgramTests : Device
     {
         Form1 form;
@@ -53,7 +53,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job1_OnlyOneInstanceTakesTheStartEvent()
+        public void OnlyOneInstanceTakesTheStartEvent()
         {
             IntPtr first = Program.CreateEvent(IntPtr.Zero, false, true, "Form1");
             Assert.Equal(0, Program.WaitForSingleObject(first, 0));
@@ -66,7 +66,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job2_BarcodeEnginesOpenAndCloseFromTheWindow()
+        public void BarcodeEnginesOpenAndCloseFromTheWindow()
         {
             Open();
             Field("barcode=7");
@@ -87,7 +87,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job3_RfidModulesOpenAndCloseFromTheWindow()
+        public void RfidModulesOpenAndCloseFromTheWindow()
         {
             Open();
             Field("14443A=0400 0A0B0C0D 08", "15693=E0040100AABBCCDD", "uhf=3008AB12", "lfid=1234",
@@ -137,7 +137,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job4_ScanKeyTypesTheReadWithTheConfiguredTextAndKeys()
+        public void ScanKeyTypesTheReadWithTheConfiguredTextAndKeys()
         {
             Open();
             Config("[", "]", true, true);
@@ -155,7 +155,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job4_CapitalsAndSymbolsTypeTheirKeys()
+        public void CapitalsAndSymbolsTypeTheirKeys()
         {
             Open();
             Field("barcode=Ab1");
@@ -174,7 +174,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job5_StartedWithArgumentsTheWindowHidesItself()
+        public void StartedWithArgumentsTheWindowHidesItself()
         {
             Open("");
             Assert.Equal(0u, function.GetWindowLong(form.Handle, -20) & 0x04000000);
@@ -187,7 +187,7 @@ namespace CeAssistant.Tests
         }
 
         [Fact]
-        public void Job6_OnC5050TheWindowIsScaled()
+        public void OnC5050TheWindowIsScaled()
         {
             FieldInfo cached = typeof(ChangeControls_Size).GetField("pdaDeviceType", BindingFlags.NonPublic | BindingFlags.Static);
             Registry(@"ControlPanel\SystemVersion", "ProductType", "C55");

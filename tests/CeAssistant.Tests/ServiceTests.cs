@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CeAssistant.Tests
 {
-    /// <summary>Job 18: the pdaYanShi client against the stand-in server on a free loopback port.</summary>
+    /// <summary>The pdaYanShi client against the stand-in server on a free loopback port.</summary>
     public class ServiceTests : IDisposable
     {
         readonly pdaYanShiServer.Server server;
