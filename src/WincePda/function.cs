@@ -338,8 +338,7 @@ namespace WincePda
 
                 //貼上指令
                 Keyboard.SendKey_Down(0x11, 0);
-                //0x56="v"
-                Keyboard.SendKey(0x56,Keyboard.output);
+                Keyboard.SendKey((byte)VK.Vk_v,Keyboard.output);
                 Keyboard.SendKey_UP(0x11, 0);
 
                 //读条码後播放音乐
@@ -355,7 +354,7 @@ namespace WincePda
                 //在条码後加入Enter键
                 if (CommonClass.flagEnter)
                 {
-                    Keyboard.SendKey(13, Keyboard.output);
+                    Keyboard.SendKey((byte)VK.Vk_enter, Keyboard.output);
                 }
                 return true;
             }
@@ -501,7 +500,7 @@ namespace WincePda
             if (CommonClass.flagEnter)
             {
 
-                Keyboard.SendKey(13, Keyboard.output);
+                Keyboard.SendKey((byte)VK.Vk_enter, Keyboard.output);
             }
         }
 
@@ -659,9 +658,9 @@ namespace WincePda
                 // therefore sent as Shift plus the same code.
                 if ((BCharputByte >= 65) && (BCharputByte <= 90))  //A~Z
                 {
-                    Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                    Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                     Keyboard.SendKey(BCharputByte, Keyboard.output);
-                    Keyboard.SendKey_UP(0x10, Keyboard.output);
+                    Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                 }
                 else if ((BCharputByte >= 97) && (BCharputByte <= 122))  //a~z
                 {
@@ -679,50 +678,50 @@ namespace WincePda
                 {
                     if (BCharputByte == 32) //空白鍵
                     {
-                        Keyboard.SendKey(32, Keyboard.output);
+                        Keyboard.SendKey((byte)VK.Vk_Space, Keyboard.output);
                     }
                     else if (BCharputByte == 33) //!
                     {
                         // Shifted symbols press Shift and then the digit key, and release them in
                         // reverse order. Shift must still be down when the digit key goes down.
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(49, Keyboard.output); //1
-                        Keyboard.SendKey_UP(49, Keyboard.output); //1
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_1, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_1, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 34) //"
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(222, Keyboard.output);//'"'
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 35) //#
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(51, Keyboard.output); //3
-                        Keyboard.SendKey_UP(51, Keyboard.output); //3
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_3, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_3, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 36) //$
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(52, Keyboard.output); //4
-                        Keyboard.SendKey_UP(52, Keyboard.output); //4
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_4, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_4, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 37) //%
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(53, Keyboard.output); //5
-                        Keyboard.SendKey_UP(53, Keyboard.output); //5
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_5, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_5, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 38) //&
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(55, Keyboard.output); //7
-                        Keyboard.SendKey_UP(55, Keyboard.output); //7
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_7, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_7, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 39) //'
                     {
@@ -730,30 +729,30 @@ namespace WincePda
                     }
                     else if (BCharputByte == 40) //(
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(57, Keyboard.output); //9
-                        Keyboard.SendKey_UP(57, Keyboard.output); //9
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_9, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_9, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 41) //)
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(48, Keyboard.output); //0
-                        Keyboard.SendKey_UP(48, Keyboard.output); //0
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_0, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_0, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 42) //*
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey_Down(56, Keyboard.output); //8
-                        Keyboard.SendKey_UP(56, Keyboard.output); //8
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey_Down((byte)VK.Vk_8, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_8, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 43) //+
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(187, Keyboard.output);
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 44) //,
                     {
@@ -776,9 +775,9 @@ namespace WincePda
                 {
                     if (BCharputByte == 58)//:
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(186, Keyboard.output);//;
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 59)//;
                     {
@@ -786,9 +785,9 @@ namespace WincePda
                     }
                     else if (BCharputByte == 60)//<
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(188, Keyboard.output);//<
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 61)//=
                     {
@@ -796,21 +795,21 @@ namespace WincePda
                     }
                     else if (BCharputByte == 62)//>
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(190, Keyboard.output);//>
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 63)//?
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(191, Keyboard.output);///
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 64)//@
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey(50, Keyboard.output);//2
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey((byte)VK.Vk_2, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                 }
                 else if ((BCharputByte >= 91) && (BCharputByte <= 96))//[\]^_`
@@ -829,9 +828,9 @@ namespace WincePda
                     }
                     else if (BCharputByte == 94)//^
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
-                        Keyboard.SendKey(54, Keyboard.output);//6
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
+                        Keyboard.SendKey((byte)VK.Vk_6, Keyboard.output);
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 96)//`
                     {
@@ -839,36 +838,36 @@ namespace WincePda
                     }
                     else if (BCharputByte == 95)//-
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(189, Keyboard.output);//-
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                 }
                 else if ((BCharputByte >= 123) && (BCharputByte <= 126))//{|}~
                 {
                     if (BCharputByte == 123)//{
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(219, Keyboard.output);//[
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 124)//|
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(220, Keyboard.output);
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 125)//}
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(221, Keyboard.output);//]
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                     else if (BCharputByte == 126)//~
                     {
-                        Keyboard.SendKey_Down(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_Down((byte)VK.Vk_Shift, Keyboard.output);
                         Keyboard.SendKey(192, Keyboard.output);//~
-                        Keyboard.SendKey_UP(0x10, Keyboard.output); //Shift
+                        Keyboard.SendKey_UP((byte)VK.Vk_Shift, Keyboard.output);
                     }
                 }
             }
@@ -919,7 +918,7 @@ namespace WincePda
                 {
                     if (BCharputByte == 33) //!
                     {
-                        Keyboard.SendKey(49, Keyboard.output); //1
+                        Keyboard.SendKey((byte)VK.Vk_1, Keyboard.output);
                     }
                     else if (BCharputByte == 34) //"
                     {
@@ -927,15 +926,15 @@ namespace WincePda
                     }
                     else if (BCharputByte == 36) //$
                     {
-                        Keyboard.SendKey(52, Keyboard.output); //4
+                        Keyboard.SendKey((byte)VK.Vk_4, Keyboard.output);
                     }
                     else if (BCharputByte == 37) //%
                     {
-                        Keyboard.SendKey(53, Keyboard.output); //5
+                        Keyboard.SendKey((byte)VK.Vk_5, Keyboard.output);
                     }
                     else if (BCharputByte == 38) //&
                     {
-                        Keyboard.SendKey(55, Keyboard.output); //7
+                        Keyboard.SendKey((byte)VK.Vk_7, Keyboard.output);
                     }
                     else if (BCharputByte == 39) //'
                     {
@@ -943,12 +942,12 @@ namespace WincePda
                     }
                     else if (BCharputByte == 40) //(
                     {
-                        Keyboard.SendKey(57, Keyboard.output); //9
+                        Keyboard.SendKey((byte)VK.Vk_9, Keyboard.output);
 
                     }
                     else if (BCharputByte == 41) //)
                     {
-                        Keyboard.SendKey(48, Keyboard.output); //0
+                        Keyboard.SendKey((byte)VK.Vk_0, Keyboard.output);
                     }
                     else if (BCharputByte == 43) //+
                     {
@@ -999,7 +998,7 @@ namespace WincePda
                     }
                     else if (BCharputByte == 64)//@
                     {
-                        Keyboard.SendKey(50, Keyboard.output);//2
+                        Keyboard.SendKey((byte)VK.Vk_2, Keyboard.output);
                     }
                 }
                 else if ((BCharputByte >= 91) && (BCharputByte <= 96))//[\]^_`
@@ -1018,7 +1017,7 @@ namespace WincePda
                     }
                     else if (BCharputByte == 94)//^
                     {
-                        Keyboard.SendKey(54, Keyboard.output);//6
+                        Keyboard.SendKey((byte)VK.Vk_6, Keyboard.output);
                     }
                     else if (BCharputByte == 96)//`
                     {
