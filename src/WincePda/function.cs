@@ -639,8 +639,7 @@ namespace WincePda
         public static String data_uhf6c()
         {
             // The UHF reader's string is returned unchanged, with no hex conversion.
-            String str_read_info = Chinese.RFID_UHF.RFID_UHF.ScanUHF();
-            return str_read_info;
+            return Chinese.RFID_UHF.RFID_UHF.ScanUHF();
         }
         /// <summary>
         /// 將數據直接模擬鍵盤輸入條碼

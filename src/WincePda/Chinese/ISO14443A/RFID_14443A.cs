@@ -214,7 +214,6 @@ namespace WincePda.Chinese.ISO14443A
             try
             {
                 data = new byte[16];
-                string[] s1 = new string[16];
                 // Keeps the last 32 hex characters or left-pads with '0' to 32. For example, "ABC"
                 // becomes 29 zeros plus "ABC", so the last two bytes are 0x0A and 0xBC.
                 int num = dataToWrite.Length;
@@ -231,16 +230,14 @@ namespace WincePda.Chinese.ISO14443A
                 }
                 for (int r = 0; r < 16; r++)
                 {
-                    s1[r] = dataToWrite.Substring(2 * r, 2);
-                    data[r] = Convert.ToByte(s1[r], 16);
+                    data[r] = Convert.ToByte(dataToWrite.Substring(2 * r, 2), 16);
                 }
                 return true;
             }
             catch (Exception)
             {
                 // On failure, data is a 4-byte zero array rather than 16 bytes.
-                byte[] b1 = new byte[4];
-                data = b1;
+                data = new byte[4];
                 return false;
             }
         }
@@ -286,8 +283,7 @@ namespace WincePda.Chinese.ISO14443A
             {
                 // pszData layout: [0] total length, [1]-[2] card type, [3] UID length, UID from
                 // [4]. A UID length of 0 or above 9 returns false and leaves type unchanged.
-                byte k = pszData[3];
-                if (k == 0)
+                if (pszData[3] == 0)
                 {
                     return false;
                 }
@@ -305,8 +301,7 @@ namespace WincePda.Chinese.ISO14443A
                 {
                     // For type 44 00, the byte at index pszData[0] separates Ultralight (zero)
                     // from Mifare_plus.
-                    byte f = pszData[pszData[0]];
-                    if (f == 0)
+                    if (pszData[pszData[0]] == 0)
                     {
                         type = tagType.Ultra_light;
                     }
@@ -523,7 +518,6 @@ namespace WincePda.Chinese.ISO14443A
             try
             {
                 data = new byte[4];
-                string[] datas = { "00", "00", "00", "00" };
                 // Works like M1_GetBlockData but with 8 characters and 4 bytes. For example,
                 // "12345" becomes "00012345", giving 00 01 23 45. A null string lands in the catch
                 // and returns false.
@@ -541,15 +535,13 @@ namespace WincePda.Chinese.ISO14443A
                 }
                 for (int r = 0; r < 4; r++)
                 {
-                    datas[r] = dataToWrite.Substring(2 * r, 2);
-                    data[r] = Convert.ToByte(datas[r], 16);
+                    data[r] = Convert.ToByte(dataToWrite.Substring(2 * r, 2), 16);
                 }
                 return true;
             }
             catch (Exception)
             {
-                byte[] arr = new byte[4];
-                data = arr;
+                data = new byte[4];
                 return false;
             }
 
@@ -591,8 +583,7 @@ namespace WincePda.Chinese.ISO14443A
                 // As in GetTagID, UID is assigned before the 0 and 9 checks. length is written and
                 // the sound played only on success.
                 UID = new byte[pszData[3]];
-                byte jo = pszData[3];
-                if (jo == 0)
+                if (pszData[3] == 0)
                 {
                     return false;
                 }

@@ -297,7 +297,7 @@ namespace WincePda.Chinese.RFID_UHF
             // fails on the trailing digit.
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
 
@@ -407,8 +407,6 @@ namespace WincePda.Chinese.RFID_UHF
                     if (uLenUii[0] > 0)
                     {
                         string txt = BitConverter.ToString(uUii, 0, uLenUii[0]).Replace("-", "");
-                        // This assignment is the same as the one on the next line.
-                        sReturn = txt.Substring(4, txt.Length - 4);
                         sReturn = txt.Substring(4, txt.Length - 4);
                         // The result holds the hex characters as text, not the raw EPC bytes. For
                         // example, "3000" becomes four bytes.
