@@ -99,16 +99,16 @@ namespace WincePda.Chinese.LF_125K
             // module is not already initialised elsewhere.
             try
             {
-                byte[] aa = new byte[255];
+                byte[] versionData = new byte[255];
                 EM125k_init();
-                int hsvi = HardwareVersion_Ex(aa);
+                int iRes = HardwareVersion_Ex(versionData);
                 EM125k_free();
 
-                if (hsvi == 0)
+                if (iRes == 0)
                 {
-                    // aa[0] is the length of the version text and the text starts at aa[1]. If
-                    // aa[0] is 5, bytes 1 to 5 are decoded as ASCII.
-                    string version = System.Text.Encoding.GetEncoding("ascii").GetString(aa, 1, aa[0]);//截取从下标1开始长度为aa[0]的字符串
+                    // versionData[0] is the length of the version text and the text starts at
+                    // versionData[1]. If versionData[0] is 5, bytes 1 to 5 are decoded as ASCII.
+                    string version = System.Text.Encoding.GetEncoding("ascii").GetString(versionData, 1, versionData[0]);//截取从下标1开始长度为versionData[0]的字符串
                     // Returns true only when the version string contains "2012".
                     if (version.Contains("2012"))
                         return true;
@@ -414,8 +414,8 @@ namespace WincePda.Chinese.LF_125K
             animalCard animalCardInfo = new animalCard();
             byte[] dataBuffer = new byte[255];         //数据缓冲
             int retval = 0;
-            string TagIDDecimal = string.Empty;     //十 转进制 925
-            string hexstring = string.Empty;
+            string countryIDDecimal = string.Empty;     //十 转进制 925
+            string nationalIDDecimal = string.Empty;
             retval = EM125k_read(2, dataBuffer);
             if (retval == 0)
             {
@@ -423,14 +423,13 @@ namespace WincePda.Chinese.LF_125K
                 tmpData = new byte[8];
                 for (int i = 0; i < 8; i++) { tmpData[i] = dataBuffer[i + 1]; }
                 animalCardInfo.NationalID = BitConverter.ToUInt64(tmpData, 0);
-                // NationalID as a decimal string. The variable name notwithstanding, this is not
-                // hex.
-                hexstring = BitConverter.ToUInt64(tmpData, 0).ToString();//转换为十进制
+                // NationalID as a decimal string.
+                nationalIDDecimal = BitConverter.ToUInt64(tmpData, 0).ToString();//转换为十进制
 
                 tmpData = new byte[2];
                 for (int i = 0; i < 2; i++) { tmpData[i] = dataBuffer[i + 9]; }
                 animalCardInfo.CountryID = BitConverter.ToInt16(tmpData, 0);
-                TagIDDecimal = BitConverter.ToInt16(tmpData, 0).ToString();
+                countryIDDecimal = BitConverter.ToInt16(tmpData, 0).ToString();
 
                 tmpData = new byte[2];
                 for (int i = 0; i < 2; i++) { tmpData[i] = dataBuffer[i + 11]; }
@@ -439,8 +438,8 @@ namespace WincePda.Chinese.LF_125K
                 // The result is the country code followed by the national ID, both in decimal and
                 // with no separator. For example, CountryID 156 and NationalID 123 give "156123".
                 // length is the character count.
-                data_ID = System.Text.Encoding.Default.GetBytes(TagIDDecimal + hexstring);
-                length = TagIDDecimal.Length + hexstring.Length;
+                data_ID = System.Text.Encoding.Default.GetBytes(countryIDDecimal + nationalIDDecimal);
+                length = countryIDDecimal.Length + nationalIDDecimal.Length;
                 CommonClass.PlaySound();
                 return true;
             }
@@ -503,8 +502,8 @@ namespace WincePda.Chinese.LF_125K
             animalCard animalCardInfo = new animalCard();
             byte[] dataBuffer = new byte[255];         //数据缓冲
             int retval = 0;
-            string TagIDDecimal = string.Empty;     //十 转进制 925
-            string hexstring = string.Empty;
+            string countryIDDecimal = string.Empty;     //十 转进制 925
+            string nationalIDDecimal = string.Empty;
             // FDX version of ScanReadAnimalTags_HDX. It uses mode 1 and produces the same decimal
             // country-plus-ID output.
             retval = EM125k_read(1, dataBuffer);
@@ -515,18 +514,18 @@ namespace WincePda.Chinese.LF_125K
                 tmpData = new byte[8];
                 for (int i = 0; i < 8; i++) { tmpData[i] = dataBuffer[i + 1]; }
                 animalCardInfo.NationalID = BitConverter.ToUInt64(tmpData, 0);
-                hexstring = BitConverter.ToUInt64(tmpData, 0).ToString();
+                nationalIDDecimal = BitConverter.ToUInt64(tmpData, 0).ToString();
 
                 tmpData = new byte[2];
                 for (int i = 0; i < 2; i++) { tmpData[i] = dataBuffer[i + 9]; }
                 animalCardInfo.CountryID = BitConverter.ToInt16(tmpData, 0);
-                TagIDDecimal = BitConverter.ToInt16(tmpData, 0).ToString();
+                countryIDDecimal = BitConverter.ToInt16(tmpData, 0).ToString();
 
                 tmpData = new byte[2];
                 for (int i = 0; i < 2; i++) { tmpData[i] = dataBuffer[i + 11]; }
                 animalCardInfo.Reserved = BitConverter.ToInt16(tmpData, 0);
-                data_ID = System.Text.Encoding.Default.GetBytes(TagIDDecimal + hexstring);
-                length = TagIDDecimal.Length + hexstring.Length;
+                data_ID = System.Text.Encoding.Default.GetBytes(countryIDDecimal + nationalIDDecimal);
+                length = countryIDDecimal.Length + nationalIDDecimal.Length;
                 CommonClass.PlaySound();
                 return true;
             }

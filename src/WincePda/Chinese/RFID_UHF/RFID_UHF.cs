@@ -35,11 +35,11 @@ namespace WincePda.Chinese.RFID_UHF
         /// <summary>
         /// 获取读写器功率
         /// </summary>
-        /// <param name="BaudRate">功率大小</param>
+        /// <param name="uPower">功率大小</param>
         /// <returns>成功则返回true</returns>
         [DllImport("DeviceAPI.dll")]
         public static extern bool UHFGetPower(
-            byte[] BaudRate
+            byte[] uPower
         );
         /// <summary>
         /// Second binding to the same UHFGetPower entry point. It passes the power as one byte by
@@ -47,7 +47,7 @@ namespace WincePda.Chinese.RFID_UHF
         /// </summary>
         [DllImport("DeviceAPI.dll", EntryPoint = "UHFGetPower")]
         public static extern bool UHFGetPower(
-            ref byte BaudRate
+            ref byte uPower
             );
         /// <summary>
         /// 设置读写器功率
@@ -321,15 +321,15 @@ namespace WincePda.Chinese.RFID_UHF
             // the reader open from a known state.
             SerialPortSwitch_Ex(0);//关闭串口连接
             UHFInit();//上电
-            byte[] a = new byte[1];
+            byte[] baudRate = new byte[1];
             // Selector 0 asks the reader to detect the baud rate, as described in the
             // UHFOpenAndConnect parameter notes.
-            a[0] = 0;//测试查询
+            baudRate[0] = 0;//测试查询
             // Tries to connect up to three times. The module may not answer right after UHFInit.
             // Returns false if all three attempts fail.
             for (int i = 0; i < 3; i++)
             {
-                if (UHFOpenAndConnect(a))
+                if (UHFOpenAndConnect(baudRate))
                 {
                     return true;
                 }

@@ -122,7 +122,7 @@ namespace WincePda.Chinese.barcode_2D_soft
                 uint[] buffersize = new uint[5];
                 buffersize[0] = 0;
                 bool status = SoftDecoding_Scan(timeout, barcodeData, 2048, buffersize);
-                string eqc = string.Empty;
+                string barcodeText = string.Empty;
                 if (!status)
                 {
                     return string.Empty;
@@ -140,27 +140,27 @@ namespace WincePda.Chinese.barcode_2D_soft
                 // Any n outside 0-3 falls through to UTF-8, the same as 0.
                 if (n == 0)
                 {
-                    eqc = System.Text.Encoding.UTF8.GetString(barcodeData, 2, length);
+                    barcodeText = System.Text.Encoding.UTF8.GetString(barcodeData, 2, length);
                 }
                 else if (n == 1)
                 {
-                    eqc = System.Text.Encoding.GetEncoding("Windows-1252").GetString(barcodeData, 2, length);
+                    barcodeText = System.Text.Encoding.GetEncoding("Windows-1252").GetString(barcodeData, 2, length);
                 }
                 else if (n == 2)
                 {
-                    eqc = System.Text.Encoding.GetEncoding("GB2312").GetString(barcodeData, 2, length);
+                    barcodeText = System.Text.Encoding.GetEncoding("GB2312").GetString(barcodeData, 2, length);
                 }
                 else if (n == 3)
                 {
-                    eqc = System.Text.Encoding.Unicode.GetString(barcodeData, 2, length);
+                    barcodeText = System.Text.Encoding.Unicode.GetString(barcodeData, 2, length);
                 }
                 else
                 {
-                    eqc = System.Text.Encoding.UTF8.GetString(barcodeData, 2, length);
+                    barcodeText = System.Text.Encoding.UTF8.GetString(barcodeData, 2, length);
                 }
                 // Removes NUL characters, including zero bytes that fall inside the counted
                 // length.
-                return eqc.Replace("\0", "");
+                return barcodeText.Replace("\0", "");
             }
             catch (Exception)
             {
