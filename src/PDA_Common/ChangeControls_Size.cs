@@ -13,7 +13,7 @@ namespace PDA_Common
 		{
 			C5000, C3000, C2000, C5050,Unknown
 		}
-		private static double f=0;
+		private static double scale=0;
 		private static PDADeviceType pdaDeviceType = PDADeviceType.Unknown;
 		
 		public static void SetControl_Point_Size(Control controlName)
@@ -27,19 +27,19 @@ namespace PDA_Common
             //窗口设置
             if (controlName is Form)
 			{
-				// f is the ratio of usable height to a 294-pixel base layout, after taking 82
+				// scale is the ratio of usable height to a 294-pixel base layout, after taking 82
 				// pixels off the work area. For example, (800 - 82) / 294 is about 2.44.
-				f=(Screen.PrimaryScreen.WorkingArea.Height-82)/(double)(294);
-				controlName.Height=(int)(controlName.Height*f);
+				scale=(Screen.PrimaryScreen.WorkingArea.Height-82)/(double)(294);
+				controlName.Height=(int)(controlName.Height*scale);
 				controlName.Width=Screen.PrimaryScreen.WorkingArea.Width;
 			}
             //控件设置
 			foreach(Control c in controlName.Controls)
 			{
                 Point p = c.Location;
-				// f is static and set only when a Form is passed in. Child containers scaled
+				// scale is static and set only when a Form is passed in. Child containers scaled
 				// through recursion reuse the last form's factor.
-				c.Location = new Point(p.X*2,(int)(p.Y*(f+0.17)));
+				c.Location = new Point(p.X*2,(int)(p.Y*(scale+0.17)));
                 //对菜单进行设置
                 if (controlName.Name == "FmMenu" && c is ListView)
                 {
@@ -53,9 +53,9 @@ namespace PDA_Common
                 //控件大小设置
                 if (c is Panel)
                     //主菜单界面按钮size设置
-                    c.Size = new Size(c.Size.Width * 2, (int)(c.Size.Height * (f + 0.1)));
+                    c.Size = new Size(c.Size.Width * 2, (int)(c.Size.Height * (scale + 0.1)));
                 else
-                    c.Size = new Size(c.Size.Width * 2, (int)(c.Size.Height * f));
+                    c.Size = new Size(c.Size.Width * 2, (int)(c.Size.Height * scale));
 
                 // Text-bearing controls get fonts 2.1 times larger. Panels do not match here and
                 // are recursed into in the else branch.

@@ -9,7 +9,7 @@ namespace WincePda
 {
     public class BitmapHelper
     {
-        #region Import Pls Invoke
+        #region Import P/Invoke
 
 		/// <summary>
 		/// Only sizes and layouts matter for the structs below, and they must match the native
@@ -257,7 +257,7 @@ namespace WincePda
             IntPtr hBitmap = CreateDIBSection(hdc, bmpHeaderPtr, 0, ref pBit, IntPtr.Zero, 0);
             // The header is read back after CreateDIBSection, and this copy is the one written to
             // the file.
-            BITMAPINFOHEADER testBitmap = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
+            BITMAPINFOHEADER dibHeader = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
             LocalFree(bmpHeaderPtr);
 
             IntPtr hOld = SelectObject(hMemDC, hBitmap);
@@ -291,7 +291,7 @@ namespace WincePda
 
             byte[] infoheaderBytes = new byte[Marshal.SizeOf(bitmapHead)];
             IntPtr infoheaderPtr = LocalAlloc(GPTR, Marshal.SizeOf(bitmapHead));
-            Marshal.StructureToPtr(testBitmap, infoheaderPtr, false);
+            Marshal.StructureToPtr(dibHeader, infoheaderPtr, false);
             Marshal.Copy(infoheaderPtr, infoheaderBytes, 0, Marshal.SizeOf(bitmapHead));
             LocalFree(infoheaderPtr);
 
@@ -336,7 +336,7 @@ namespace WincePda
             Marshal.StructureToPtr(bitmapHead, bmpHeaderPtr, false);
 
             IntPtr hBitmap = CreateDIBSection(hdc, bmpHeaderPtr, 0, ref pBit, IntPtr.Zero, 0);
-            BITMAPINFOHEADER testBitmap = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
+            BITMAPINFOHEADER dibHeader = (BITMAPINFOHEADER)Marshal.PtrToStructure(bmpHeaderPtr, typeof(BITMAPINFOHEADER));
             LocalFree(bmpHeaderPtr);
 
             IntPtr hOld = SelectObject(hMemDC, hBitmap);
@@ -362,7 +362,7 @@ namespace WincePda
 
             byte[] infoheaderBytes = new byte[Marshal.SizeOf(bitmapHead)];
             IntPtr infoheaderPtr = LocalAlloc(GPTR, Marshal.SizeOf(bitmapHead));
-            Marshal.StructureToPtr(testBitmap, infoheaderPtr, false);
+            Marshal.StructureToPtr(dibHeader, infoheaderPtr, false);
             Marshal.Copy(infoheaderPtr, infoheaderBytes, 0, Marshal.SizeOf(bitmapHead));
             LocalFree(infoheaderPtr);
 

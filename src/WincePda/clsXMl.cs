@@ -122,23 +122,23 @@ namespace WincePda
             }
 
             //创建子节点
-            XmlElement chileElement = xmlDoc.CreateElement("Item");
+            XmlElement childElement = xmlDoc.CreateElement("Item");
 
             //子节点中的子节点
             XmlElement childTextNode = xmlDoc.CreateElement("Text");
             childTextNode.InnerText = name;
-            chileElement.AppendChild(childTextNode);
+            childElement.AppendChild(childTextNode);
 
             childTextNode = xmlDoc.CreateElement("path");
             childTextNode.InnerText = path;
-            chileElement.AppendChild(childTextNode);
+            childElement.AppendChild(childTextNode);
 
             childTextNode = xmlDoc.CreateElement("imageIndex");
             childTextNode.InnerText = imageIndex.ToString();
-            chileElement.AppendChild(childTextNode);
+            childElement.AppendChild(childTextNode);
 
             //把子节点的数据追加到父节点的下面
-            rootNode.AppendChild(chileElement);
+            rootNode.AppendChild(childElement);
             // Each added item is written to disk straight away.
             xmlSave();
         }
