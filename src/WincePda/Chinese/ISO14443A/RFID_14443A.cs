@@ -182,7 +182,7 @@ namespace WincePda.Chinese.ISO14443A
         [System.Runtime.InteropServices.DllImport("DeviceAPI.dll", EntryPoint = "RF_ISO14443A_ul_write")]
         private static extern int RF_ISO14443A_ul_write(int iBlock, byte[] pszData, int iLenData);
 
-        #region  Visit interface
+        #region  Public interface
         /// <summary>
         ///  初始化RFID模块，开启射频场
         /// </summary>

@@ -31,7 +31,7 @@ namespace WincePda.Chinese.ISO15693
         [System.Runtime.InteropServices.DllImport("DeviceAPI.dll", EntryPoint = "RF_ISO15693_inventory")]
         private static extern int RF_ISO15693_inventory(int iMode, byte[] pszData);
 
-        #region  Visit interface
+        #region  Public interface
         /// <summary>
         ///  初始化RFID模块，开启射频场
         /// </summary>
