@@ -413,58 +413,58 @@ namespace WincePda
             String strAfter = CommonClass.GetXMLData("After");
             Byte[] arrayafter = System.Text.Encoding.Default.GetBytes(strAfter);
 
-            Boolean flagRfid = false;  //判斷是否讀取成功
+            Boolean flagRead = false;  //判斷是否讀取成功
             //讀取資料
             switch (n)
             {
                 case 0:
-                    flagRfid = Chinese.barcode.CLR_Barcode.ScanBarcode_1D(out data, ref length);
+                    flagRead = Chinese.barcode.CLR_Barcode.ScanBarcode_1D(out data, ref length);
                     break;
                 case 1:
-                    flagRfid = Chinese.barcode.CLR_Barcode.ScanBarcode_2D(out data, ref length);
+                    flagRead = Chinese.barcode.CLR_Barcode.ScanBarcode_2D(out data, ref length);
                     break;
                 case 2://條碼軟解
-                    flagRfid = Chinese.barcode_2D_soft.Barcode_Soft.ScanBarcode_2D_soft(out data, ref length);
+                    flagRead = Chinese.barcode_2D_soft.Barcode_Soft.ScanBarcode_2D_soft(out data, ref length);
                     break;
                 case 3://125K
                     // For n == 3 the LF read depends on function_rfidmode. If the mode is none of
-                    // these five, flagRfid stays false and the scan produces no output.
+                    // these five, flagRead stays false and the scan produces no output.
                     if (function_rfidmode == FunctionRFIDMode.Mode125K_ID)
                     {
-                        flagRfid = Chinese.LF_125K.RFID_LF.Scan125K_ReadIDCard(out data, ref length);
+                        flagRead = Chinese.LF_125K.RFID_LF.Scan125K_ReadIDCard(out data, ref length);
                     }
                     else if (function_rfidmode == FunctionRFIDMode.Mode125K_Hitag)
                     {
-                        flagRfid = Chinese.LF_125K.RFID_LF.Scan125K_ReadHiTag(out data, ref length);
+                        flagRead = Chinese.LF_125K.RFID_LF.Scan125K_ReadHiTag(out data, ref length);
                     }
                     else if (function_rfidmode == FunctionRFIDMode.Mode125K_Animal)
                     {
-                        flagRfid = Chinese.LF_125K.RFID_LF.Scan125K_ReadAnimail(out data, ref length);
+                        flagRead = Chinese.LF_125K.RFID_LF.Scan125K_ReadAnimail(out data, ref length);
                     }
                     else if (function_rfidmode == FunctionRFIDMode.Mode_LF_EM4405)
                     {
-                        flagRfid = Chinese.LF_125K.RFID_LF.ScanReadEM4450UID(out data, ref length);
+                        flagRead = Chinese.LF_125K.RFID_LF.ScanReadEM4450UID(out data, ref length);
                     }
                     else if (function_rfidmode == FunctionRFIDMode.Mode_LF_HDX)
                     {
-                        flagRfid = Chinese.LF_125K.RFID_LF.ScanReadAnimalTags_HDX(out data, ref length);
+                        flagRead = Chinese.LF_125K.RFID_LF.ScanReadAnimalTags_HDX(out data, ref length);
                     }
                     break;
                 case 4://14443A
-                    flagRfid = Chinese.ISO14443A.RFID_14443A.Scan14443A_GetTagID(out data, ref length);
+                    flagRead = Chinese.ISO14443A.RFID_14443A.Scan14443A_GetTagID(out data, ref length);
                     break;
                 case 5://15693
-                    flagRfid = Chinese.ISO15693.RFID_15693.Scan15693_ScanSingleTag(out data, ref length);
+                    flagRead = Chinese.ISO15693.RFID_15693.Scan15693_ScanSingleTag(out data, ref length);
                     break;
                 case 6://UHF
-                    flagRfid = Chinese.RFID_UHF.RFID_UHF.ScanUHF(out data,ref length
+                    flagRead = Chinese.RFID_UHF.RFID_UHF.ScanUHF(out data,ref length
  );
                     break;
             }
 
             // Only the reader's success flag is checked, not the data length. A successful read
             // with no data still types the prefix and suffix and sends the Tab/Enter keys.
-            if (flagRfid)  //判斷條碼或RFID資料不為空  所有模式均取消空值判定(對秤不產生Enter)
+            if (flagRead)  //判斷條碼或RFID資料不為空  所有模式均取消空值判定(對秤不產生Enter)
             {
                 // Modes 0, 1, 2 and 6 (1D, 2D, soft-decoded 2D and UHF) type the raw bytes as
                 // characters. The other modes type each byte as two hex digits through InputRfid.

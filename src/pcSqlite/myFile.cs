@@ -22,12 +22,12 @@ namespace pcSqlite {
         /// </summary>
         /// <param name="path">文件路径</param>
         /// <param name="data">数据</param>
-        /// <param name="appdend">是否追加</param>
-        public static void WriterFile (string path, string data, bool appdend) {
+        /// <param name="append">是否追加</param>
+        public static void WriterFile (string path, string data, bool append) {
             // Any I/O error is swallowed, so a failed write leaves no trace.
             try {
                 
-                StreamWriter file = new StreamWriter(path, appdend);
+                StreamWriter file = new StreamWriter(path, append);
                 file.Write(data);
                 file.Close();
             } catch (Exception) {
